@@ -604,7 +604,7 @@ namespace NETPCryptLib
                     mgzipdec.Position = 0;
 
                     m_buf.NETPbufferlen = (int)mgzipdec.Length;
-                    m_buf.NETPbufferlen = gzipdec.Read(m_buf.NETPbuffer, 0, maxoutputlen);
+                    m_buf.NETPbufferlen = gzipdec.ReadAtLeast(m_buf.NETPbuffer, maxoutputlen, false);
                     mgzipdec.SetLength(0);
 
                     break;

@@ -28,10 +28,9 @@ namespace NETPCryptLib
         // copie décale
         public void AddInit(ref byte[] buffer, ref int bufferlen)
         {
-            // Carried-over bytes are merged only once they plus the new data reach a full block;
-            // below that they stay in bres. The caller must leave at least ires spare bytes after
-            // bufferlen in buffer.
-            if ((ires != 0) && ((ires + bufferlen) >= blocksize))
+            // Carried-over bytes always go in front of the new data. The caller must leave at
+            // least ires spare bytes after bufferlen in buffer.
+            if (ires != 0)
             { 
                 // decalage des infos
                 Buffer.BlockCopy(buffer, 0, buffer, ires, bufferlen);
@@ -124,7 +123,7 @@ namespace NETPCryptLib
         /// </summary>
         public void OpOpen()
         {
-            if (NETPBuf.optPNetoper == TNETPEnumOperation.NETPOperEncode)
+            if (NETPBuf.optPNetoper == TNETPEnumOperation.TNETPOperEncode)
                 m_internal.Encode(false);
             else
                 m_internal.Decode(false);
@@ -132,7 +131,7 @@ namespace NETPCryptLib
 
         public void OpClose()
         {
-            if (NETPBuf.optPNetoper == TNETPEnumOperation.NETPOperEncode)
+            if (NETPBuf.optPNetoper == TNETPEnumOperation.TNETPOperEncode)
                 m_internal.Encode(true);
             else
                 m_internal.Decode(true);
