@@ -265,9 +265,9 @@ namespace NetCryptLib
   	{
 		NETbuf=new CNETBuffer();
 		NETkeys=new CNETKeys();
-		// The native object is 12 bytes; if construction throws, the raw allocation is released
-		// before rethrowing so it is not lost.
-		CInfoFormat* allocated=(CInfoFormat*)Cfunctions.New(12u);
+		// The native object is allocated at its own size; if construction throws, the raw
+		// allocation is released before rethrowing so it is not lost.
+		CInfoFormat* allocated=(CInfoFormat*)Cfunctions.New((uint)sizeof(CInfoFormat));
 		try
 		{
 			// A failed allocation leaves infoformat null, and the next line then dereferences it.
@@ -329,14 +329,20 @@ namespace NetCryptLib
     }
 
     /// <summary>
-    /// Only managed cleanup runs; the native object allocated in the constructor is not released
-    /// here.
+    /// Managed cleanup runs, then the native object allocated in the constructor is released with
+    /// its keys, buffer and engine.
     /// </summary>
-    protected virtual void Dispose(bool t)
+    protected virtual unsafe void Dispose(bool t)
     {
         if (t)
         {
             DisposeManaged();
+        }
+        if (infoformat!=null)
+        {
+            Clibrary.DestructInfoFormat(infoformat);
+            Cfunctions.Delete(infoformat);
+            infoformat=null;
         }
     }
   }// end class CNETInfoFormat
