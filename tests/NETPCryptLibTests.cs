@@ -51,11 +51,6 @@ public class NETPCryptLibTests
         return f;
     }
 
-    static byte[] RandomData(int len)
-    {
-        return RandomNumberGenerator.GetBytes(len);
-    }
-
     [Fact]
     public void EachCompressionCipherAndOutputDecodesToTheInput()
     {
@@ -76,7 +71,7 @@ public class NETPCryptLibTests
     public void LargeDataDecodesWhole()
     {
         CNETPInfoFormat f = NewEngine();
-        byte[] data = RandomData(100000);
+        byte[] data = RandomNumberGenerator.GetBytes(100000);
         Assert.Equal(data, RoundTrip(f, f, TNETPEnumZip.TNETPZipGZip, TNETPEnumEncrypt.TNETPEncryptNone, TNETPEnumOutput.TNETPOutputNone, data));
         Assert.Equal(data, RoundTrip(f, f, TNETPEnumZip.TNETPZipZLib, TNETPEnumEncrypt.TNETPEncryptNone, TNETPEnumOutput.TNETPOutputNone, data));
     }
@@ -85,7 +80,7 @@ public class NETPCryptLibTests
     public void StreamedChunksThatAreNotWholeBlocksDecodeToTheInput()
     {
         CNETPInfoFormat f = NewEngine();
-        byte[] data = RandomData(1000);
+        byte[] data = RandomNumberGenerator.GetBytes(1000);
         // OpOpen with the whole input, then OpClose with an empty buffer
         Assert.Equal(data, RoundTrip(f, f, TNETPEnumZip.TNETPZipNone, TNETPEnumEncrypt.TNETPEncryptAES, TNETPEnumOutput.TNETPOutputNone, data, 1000));
         Assert.Equal(data, RoundTrip(f, f, TNETPEnumZip.TNETPZipNone, TNETPEnumEncrypt.TNETPEncryptNone, TNETPEnumOutput.TNETPOutputBase64, data, 5));
@@ -99,7 +94,7 @@ public class NETPCryptLibTests
     {
         CNETPInfoFormat f = new CGlobalKeys().GetInfoFormat();
         CNETPInfoFormat g = new CGlobalKeys().GetInfoFormat();
-        byte[] data = RandomData(300);
+        byte[] data = RandomNumberGenerator.GetBytes(300);
         foreach (TNETPEnumEncrypt encrypt in new[] { TNETPEnumEncrypt.TNETPEncryptRSA, TNETPEnumEncrypt.TNETPEncryptAES,
             TNETPEnumEncrypt.TNETPEncryptBlowFish })
             Assert.Equal(data, RoundTrip(f, g, TNETPEnumZip.TNETPZipNone, encrypt, TNETPEnumOutput.TNETPOutputNone, data));
@@ -111,6 +106,6 @@ public class NETPCryptLibTests
         CNETPInfoFormat f = NewEngine();
         CNETPInfoFormat g = NewEngine();
         Assert.ThrowsAny<CryptographicException>(() => RoundTrip(f, g, TNETPEnumZip.TNETPZipNone, TNETPEnumEncrypt.TNETPEncryptRSA,
-            TNETPEnumOutput.TNETPOutputNone, RandomData(50)));
+            TNETPEnumOutput.TNETPOutputNone, RandomNumberGenerator.GetBytes(50)));
     }
 }
