@@ -64,7 +64,18 @@ public class NETPCryptLibTests
                     Assert.Equal(data, RoundTrip(f, f, zip, encrypt, output, data));
         foreach (TNETPEnumEncrypt encrypt in new[] { TNETPEnumEncrypt.TNETPEncryptBlowFish, TNETPEnumEncrypt.TNETPEncryptAES,
             TNETPEnumEncrypt.TNETPEncryptRSA })
+        {
             Assert.Equal(data, RoundTrip(f, f, TNETPEnumZip.TNETPZipNone, encrypt, TNETPEnumOutput.TNETPOutputNone, data));
+            // a second message on the same engine, with no InitKeysCrypt between
+            Run(f, TNETPEnumZip.TNETPZipNone, encrypt, TNETPEnumOutput.TNETPOutputNone, TNETPEnumOperation.TNETPOperEncode, data);
+            byte[] enc = Run(f, TNETPEnumZip.TNETPZipNone, encrypt, TNETPEnumOutput.TNETPOutputNone, TNETPEnumOperation.TNETPOperEncode, data);
+            Assert.Equal(data, Run(f, TNETPEnumZip.TNETPZipNone, encrypt, TNETPEnumOutput.TNETPOutputNone, TNETPEnumOperation.TNETPOperDecode, enc));
+        }
+        // Base64 text broken into lines
+        string base64 = Encoding.ASCII.GetString(Run(f, TNETPEnumZip.TNETPZipNone, TNETPEnumEncrypt.TNETPEncryptNone,
+            TNETPEnumOutput.TNETPOutputBase64, TNETPEnumOperation.TNETPOperEncode, data)).Insert(20, "\r\n").Insert(42, "\r\n");
+        Assert.Equal(data, Run(f, TNETPEnumZip.TNETPZipNone, TNETPEnumEncrypt.TNETPEncryptNone, TNETPEnumOutput.TNETPOutputBase64,
+            TNETPEnumOperation.TNETPOperDecode, Encoding.ASCII.GetBytes(base64)));
     }
 
     [Fact]

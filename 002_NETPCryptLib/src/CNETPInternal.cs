@@ -465,9 +465,9 @@ namespace NETPCryptLib
             int oblock = 0;
             while (m_buf.NETPbufferlen - iblock > inblk  )
             {
-                objbase64.TransformBlock(m_buf.NETPbuffer, iblock, inblk, m_buf.NETPencleft, oblock);
+                // whitespace that the decoder skips gives fewer bytes than a block
+                oblock += objbase64.TransformBlock(m_buf.NETPbuffer, iblock, inblk, m_buf.NETPencleft, oblock);
                 iblock += inblk;
-                oblock += outblk;
             }
             int nbytesleft = m_buf.NETPbufferlen - iblock;
             // the last block needs a final transform
@@ -496,6 +496,9 @@ namespace NETPCryptLib
             if (pencrypt)
             {
                 ressize = AESEnc.TransformBlock(buffer, offset, resAES.blocksize, mblockout, 0);
+                // the block is padded already: the final call only restarts the chain on the IV, as the decryptor's does
+                if (pend)
+                    AESEnc.TransformFinalBlock(buffer, offset, 0);
                 return;
             }
             if (pend)
@@ -611,12 +614,12 @@ namespace NETPCryptLib
                 case TNETPEnumZip.TNETPZipZLib:
                     
                     zlibdec.Write(m_buf.NETPbuffer, 0, m_buf.NETPbufferlen);
-                    mzlibdec.Position = 0;
                     if (pend)
                     {
                         zlibdec.finish();
                         zlibdec.end();
                     }
+                    mzlibdec.Position = 0;
                     
                     m_buf.NETPbufferlen = mzlibdec.Read(m_buf.NETPbuffer, 0, maxoutputlen);
                     mzlibdec.SetLength(0);
