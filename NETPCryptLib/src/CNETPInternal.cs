@@ -309,8 +309,7 @@ namespace NETPCryptLib
         private void PadPKCSBuf(int blocksize)
         {
             int npad;
-            bool kk = (m_buf.NETPbufferlen % blocksize == 0);
-            if (kk)
+            if (m_buf.NETPbufferlen % blocksize == 0)
             {// extra block full fill
                 npad = blocksize;
             }
@@ -365,7 +364,7 @@ namespace NETPCryptLib
             {
                 if (pend)
                 {
-                    PadPKCSBuf(8);
+                    PadPKCSBuf(blksize);
                 }
             }
             
@@ -428,12 +427,7 @@ namespace NETPCryptLib
 
         private void UnPad0()
         {
-
-            byte[] bpad = new byte[1];
-
-            bpad[0] = 0;
-            
-            while ((m_buf.NETPbuffer[m_buf.NETPbufferlen - 1] == bpad[0]))
+            while (m_buf.NETPbuffer[m_buf.NETPbufferlen - 1] == 0)
             {
                 m_buf.NETPbufferlen--;
                 
@@ -450,16 +444,13 @@ namespace NETPCryptLib
             res64.AddInit(ref m_buf.NETPbuffer, ref m_buf.NETPbufferlen);
             // codify
             int inblk;
-            int outblk;
             if (pencode)
             {
                 inblk = 3;
-                outblk = 4;
             }
             else
             {
                 inblk = 4;
-                outblk = 3;
             }
             int iblock = 0;
             int oblock = 0;
@@ -606,7 +597,6 @@ namespace NETPCryptLib
                     mgzipdec.Write(m_buf.NETPbuffer, 0, m_buf.NETPbufferlen);
                     mgzipdec.Position = 0;
 
-                    m_buf.NETPbufferlen = (int)mgzipdec.Length;
                     m_buf.NETPbufferlen = gzipdec.ReadAtLeast(m_buf.NETPbuffer, maxoutputlen, false);
                     mgzipdec.SetLength(0);
 
