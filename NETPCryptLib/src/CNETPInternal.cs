@@ -110,19 +110,19 @@ namespace NETPCryptLib
 
             //RSA
              // load the keys.   
-            RSAParameters i;
-            i = new RSAParameters();
-            i.Modulus = m_keys.NETPRSAmodulus;
-            i.Exponent = m_keys.NETPRSAexponent;
-            i.DP = m_keys.NETPRSAdp;
-            i.DQ = m_keys.NETPRSAdq;
-            i.P = m_keys.NETPRSAp;
-            i.Q = m_keys.NETPRSAq;
-            i.InverseQ = m_keys.NETPRSAinverseq;
-            i.D = m_keys.NETPRSAd;
-            RSAProv.ImportParameters(i);
+            RSAParameters rsaparams;
+            rsaparams = new RSAParameters();
+            rsaparams.Modulus = m_keys.NETPRSAmodulus;
+            rsaparams.Exponent = m_keys.NETPRSAexponent;
+            rsaparams.DP = m_keys.NETPRSAdp;
+            rsaparams.DQ = m_keys.NETPRSAdq;
+            rsaparams.P = m_keys.NETPRSAp;
+            rsaparams.Q = m_keys.NETPRSAq;
+            rsaparams.InverseQ = m_keys.NETPRSAinverseq;
+            rsaparams.D = m_keys.NETPRSAd;
+            RSAProv.ImportParameters(rsaparams);
             // allocate the result variable.
-            resRSA = new CNETBufTemp(i.Modulus.Length);
+            resRSA = new CNETBufTemp(rsaparams.Modulus.Length);
                
 
         }
@@ -227,14 +227,14 @@ namespace NETPCryptLib
             else
             {
                 // decode
-                int frombits = (format == TNETPEnumOutput.TNETPOutputBinary) ? 8 : 2;
+                int ndigits = (format == TNETPEnumOutput.TNETPOutputBinary) ? 8 : 2;
                 int tobase = (format == TNETPEnumOutput.TNETPOutputBinary) ? 2 : 16;
                 int ioutlen;
                 int j;
                 ioutlen = 0;
-                for (j = 0; j < m_buf.NETPbufferlen; j += frombits)
+                for (j = 0; j < m_buf.NETPbufferlen; j += ndigits)
                 {
-                    res = Encoding.ASCII.GetString(m_buf.NETPbuffer, j, frombits);
+                    res = Encoding.ASCII.GetString(m_buf.NETPbuffer, j, ndigits);
                     m_buf.NETPencleft[ioutlen]= System.Convert.ToByte(res, tobase);
                     ioutlen++;
                 }

@@ -332,9 +332,9 @@ namespace NetCryptLib
     /// Managed cleanup runs, then the native object allocated in the constructor is released with
     /// its keys, buffer and engine.
     /// </summary>
-    protected virtual unsafe void Dispose(bool t)
+    protected virtual unsafe void Dispose(bool disposing)
     {
-        if (t)
+        if (disposing)
         {
             DisposeManaged();
         }
